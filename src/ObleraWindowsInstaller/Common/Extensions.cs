@@ -2,7 +2,7 @@ using log4net;
 using System;
 using System.Security.Cryptography;
 using System.IO;
-using BelsaRen.Common.Downloader;
+using Downloader;
 using System.Text;
 namespace BelsaRen.Common
 {
