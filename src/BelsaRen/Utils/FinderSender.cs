@@ -66,6 +66,7 @@ namespace BelsaRen.Finder
     {
         #region Private Fileds
         private const string baseURL = "https://mcs.ctobsnssdk.com/v2/event/json";
+        private const string baseURLVariable = "BELSAREN_FINDER_URL"; // 设置后事件发往此地址
         private const string httpMethod = "POST";
         private const string contentType = "application/json";
         private const string httpHeaderKey = "X-MCS-AppKey";
@@ -116,7 +117,7 @@ namespace BelsaRen.Finder
         private static bool _POST(FinderMessage message, out bool canRetry)
         {
             canRetry = false;
-            var request = WebRequest.Create(baseURL) as HttpWebRequest;
+            var request = WebRequest.Create(Environment.GetEnvironmentVariable(baseURLVariable) ?? baseURL) as HttpWebRequest;
             if (request == null)
             {
                 throw new InvalidOperationException("WebRequest.Create does not return a HttpWebRequest object");
