@@ -76,13 +76,13 @@ namespace BelsaRen.Tests
         }
 
         [Fact]
-        public void TooManyRequestsAreRetriedUntilAccepted()
+        public void TooManyRequestsAreRetriedAfterAPauseUntilAccepted()
         {
             using var server = Start(1);
             FinderUtils.SendInstallStartEventAsync();
             FinderUtils.SendDownloadFailedEventAsync("timeout");
             WaitFor(() => server.Accepted.Count == 2);
-            Assert.Contains(429, server.Answers);
+            Assert.InRange(server.Answers.Count(status => status == 429), 1, 2);
         }
 
         [Fact]

@@ -69,6 +69,7 @@ namespace BelsaRen.Finder
         private const string baseURLVariable = "BELSAREN_FINDER_URL"; // 设置后事件发往此地址
         private const string httpMethod = "POST";
         private const string contentType = "application/json";
+        private const int retryDelay = 1000; // 毫秒, 429 后等待再重发
         private const string httpHeaderKey = "X-MCS-AppKey";
         private const string computerSystemProductClass = "Win32_ComputerSystemProduct";
         private const string uuidProperty = "UUID";
@@ -87,7 +88,7 @@ namespace BelsaRen.Finder
         #region Interfaces
         public static void SendEventAsync(FinderEvent finderEvent)
         {
-            var _ = Task.Run(() =>
+            var _ = Task.Run(async () =>
             {
                 try
                 {
@@ -102,6 +103,7 @@ namespace BelsaRen.Finder
                     );
                     if (!event_sended && retried)
                     {
+                        await Task.Delay(retryDelay);
                         SendEventAsync(finderEvent);
                     }
                 }
@@ -157,6 +159,7 @@ namespace BelsaRen.Finder
                 throw new Exception("Http response is null.");
             }
 
+            using (response)
             switch ((int)response.StatusCode)
             {
                 case (int)HttpStatusCode.OK:
