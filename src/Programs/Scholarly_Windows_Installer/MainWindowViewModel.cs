@@ -280,7 +280,8 @@ namespace BelsaRen
             try
             {
                 bool downloadSucceed = false;
-                _downloadWatch.Start();
+                ProgressValue = 0;
+                _downloadWatch.Restart();
                 _isInstalling = true;
 
                 var downloadUrl = Config.Product.GetDownloadUrl();
@@ -293,6 +294,11 @@ namespace BelsaRen
                 // 下载完成
                 _downloadService.DownloadFileCompleted += (o, args) =>
                 {
+                    if (args.Cancelled)
+                    {
+                        return;
+                    }
+
                     if (args.Error != null)
                     {
                         Log.Warn("下载客户端出错", args.Error);
@@ -319,6 +325,7 @@ namespace BelsaRen
             catch (Exception ex)
             {
                 Log.Warn("下载失败:", ex);
+                _isInstalling = false;
                 SetMessage(string.Format(LocaleInfo.DownloadFailed,
                     LocaleInfo.NetWorkDisconnected), true, ButtonTag.RetryDownload);
                 return false;
@@ -516,11 +523,12 @@ namespace BelsaRen
             Parallel.ForEach(zipFiles, zipFile =>
             {
                 var arg = "x \"" + zipFile + "\" -o\"" + installPath + "\"";
-                Process.Start(new ProcessStartInfo(sevenZip, arg)
+                using var process = Process.Start(new ProcessStartInfo(sevenZip, arg)
                 {
                     WindowStyle = ProcessWindowStyle.Hidden,
                     CreateNoWindow = true
-                })!.WaitForExit();
+                });
+                process!.WaitForExit();
                 Log.Info(Path.GetFileName(zipFile) + "解压成功");
 
                 int currentFinish = Interlocked.Increment(ref finishCount);
