@@ -52,10 +52,10 @@ namespace App.Throttling
         public static bool IsDotNet462OrLater()
         {
             bool result;
+            using (var baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, string.Empty))
             using (
                 RegistryKey ndpKey =
-                    RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, string.Empty)
-                        .OpenSubKey(SecurityUtils.DeDe("TygpcSk3I0A3JH9jeWA2byM=")))
+                    baseKey.OpenSubKey(SecurityUtils.DeDe("TygpcSk3I0A3JH9jeWA2byM=")))
             {
                 result = ndpKey?.GetValue(SecurityUtils.DeDe("OiIgJSQ=")) != null &&
                          (int) (ndpKey.GetValue(SecurityUtils.DeDe("OiIgJSQ=")) ??
@@ -130,10 +130,10 @@ namespace App.Throttling
         {
             try
             {
+                using (var baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, string.Empty))
                 using (
                     var subkey =
-                        RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, string.Empty)
-                            .OpenSubKey(SecurityUtils.DeDe("TygpcSk3I0A3JH9jeWA2byM="), false))
+                        baseKey.OpenSubKey(SecurityUtils.DeDe("TygpcSk3I0A3JH9jeWA2byM="), false))
                 {
                     string version = subkey == null || subkey.GetValue(SecurityUtils.DeDe("OiIgJSQ=")) == null
                         ? GetLatestDotNet4Version()
