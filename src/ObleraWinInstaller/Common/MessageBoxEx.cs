@@ -1,4 +1,5 @@
 using BelsaRen.ViewControl;
+using System;
 using System.Windows;
 using System.Windows.Input;
 
@@ -76,8 +77,15 @@ namespace BelsaRen.Common
                 currentWindow.Icon = parentWindow.Icon;
             }
             currentWindow.Loaded += (sender, e) => CommonMeasureSize(parentWindow, currentWindow);
-            parentWindow.SizeChanged += delegate { CommonMeasureSize(parentWindow, currentWindow); };
-            parentWindow.StateChanged += delegate { CommonMeasureSize(parentWindow, currentWindow); };
+            SizeChangedEventHandler onSizeChanged = delegate { CommonMeasureSize(parentWindow, currentWindow); };
+            EventHandler onStateChanged = delegate { CommonMeasureSize(parentWindow, currentWindow); };
+            parentWindow.SizeChanged += onSizeChanged;
+            parentWindow.StateChanged += onStateChanged;
+            currentWindow.Closed += delegate
+            {
+                parentWindow.SizeChanged -= onSizeChanged;
+                parentWindow.StateChanged -= onStateChanged;
+            };
             currentWindow.Show();
         }
 
