@@ -123,7 +123,7 @@ namespace BelsaRen
         public MainWindowViewModel(Window window)
         {
             _window = window;
-            _window.Closing += OnWindowClosingAsync;
+            _window.Closing += OnWindowClosing;
 
             _shouldDeployWebView2 = Config.Product.ShouldDeployWebView2;
 
@@ -175,8 +175,8 @@ namespace BelsaRen
                     SelectedPath = CustomInstallLocation,
                 };
 
-                var folderBrowserDialog = dialog.ShowDialog();
-                if (folderBrowserDialog != System.Windows.Forms.DialogResult.OK)
+                var dialogResult = dialog.ShowDialog();
+                if (dialogResult != System.Windows.Forms.DialogResult.OK)
                 {
                     return;
                 }
@@ -212,7 +212,7 @@ namespace BelsaRen
             }
         }
 
-        private void OnWindowClosingAsync(object sender, CancelEventArgs e)
+        private void OnWindowClosing(object sender, CancelEventArgs e)
         {
             try
             {
@@ -341,7 +341,7 @@ namespace BelsaRen
         /// </summary>
         private void StartWebView2Download()
         {
-            if (_extraDownloadFinished) return;
+            if (_extraDownloading) return;
 
             Task.Run(DownloadWebView2IfAbsentAsync);
         }
@@ -573,7 +573,7 @@ namespace BelsaRen
             try
             {
                 Log.Info("准备部署 WebView2 运行时组件.");
-                _extraDownloadFinished = true;
+                _extraDownloading = true;
                 _extraWatch.Start();
 
                 if (File.Exists(Path.Combine(Config.Product.WebView2RuntimeDir, "msedgewebview2.exe")))
@@ -587,22 +587,22 @@ namespace BelsaRen
                 _extraDownloadService = new InstallerDownloadService();
 
                 // 下载完成
-                _extraDownloadService.DownloadFileCompleted += (sender, async) =>
+                _extraDownloadService.DownloadFileCompleted += (sender, args) =>
                 {
                     _extraWatch.Stop();
 
                     try
                     {
-                        if (async.Cancelled)
+                        if (args.Cancelled)
                         {
                             Log.Info("用户取消下载了 PDF 预览运行环境, 跳过这次下载和安装.");
                             return;
                         }
 
-                        if (async.Error != null)
+                        if (args.Error != null)
                         {
-                            FinderUtils.SendDownloadFailedEventAsync("Error On WebView2Runtime: " + async.Error.Message);
-                            Log.Error("下载 PDF 预览运行环境出现错误!", async.Error!);
+                            FinderUtils.SendDownloadFailedEventAsync("Error On WebView2Runtime: " + args.Error.Message);
+                            Log.Error("下载 PDF 预览运行环境出现错误!", args.Error!);
 
                             // 这里不阻断后续的安装, 继续进行
                             return;
@@ -631,7 +631,7 @@ namespace BelsaRen
                     }
                     finally
                     {
-                        _extraDownloadFinished = false;
+                        _extraDownloading = false;
                         _done.Set();
                     }
                 };
@@ -647,7 +647,7 @@ namespace BelsaRen
             finally
             {
                 _extraWatch.Stop();
-                _extraDownloadFinished = false;
+                _extraDownloading = false;
                 _done.Set();
             }
         }
@@ -682,7 +682,7 @@ namespace BelsaRen
         /// </summary>
         private readonly Stopwatch _extraWatch = new ();
 
-        private volatile bool _extraDownloadFinished;
+        private volatile bool _extraDownloading;
 
         /// <summary>
         /// 是否安装WebView2插件

@@ -45,14 +45,14 @@ namespace BelsaRen.Common
                 }
             };
         }
-        private string User_Agnet => "OfferGooseWindows/1.3.0.0/softwareApp/";
+        private string UserAgentPrefix => "OfferGooseWindows/1.3.0.0/softwareApp/";
         private string CreateC1()
         {
             string c = string.Empty;
 
             try
             {
-                string baseString = User_Agnet;
+                string baseString = UserAgentPrefix;
                 var timestamp = DateTimeOffset.UtcNow.ToString("yyyyMMdd");
 
 
@@ -66,7 +66,7 @@ namespace BelsaRen.Common
                 log.Warn("Error creating C1 value", ex);
             }
 
-            return User_Agnet + c + "/75513184";
+            return UserAgentPrefix + c + "/75513184";
         }
     }
 }

@@ -14,9 +14,9 @@ namespace BelsaRen.Common
                 {
                     ownerWindow = Application.Current.MainWindow;
                 }
-                MessageBoxWindow mbw = MessageBoxWindow.GetAlert(title, content, type);
-                CommonMessageDialog(ownerWindow, mbw, isModal);
-                return mbw.Result;
+                MessageBoxWindow messageBoxWindow = MessageBoxWindow.GetAlert(title, content, type);
+                CommonMessageDialog(ownerWindow, messageBoxWindow, isModal);
+                return messageBoxWindow.Result;
             });
         }
 

@@ -14,7 +14,7 @@ namespace BelsaRen.Configs
     public class ObleraConfig : IProductConfig
     {
         private const string DEMO_URL = "https://demo.paperapp-cn.example";
-        private const string NULL_DEMO_URL = "https://www.paperapp-cn.example";
+        private const string NON_DEMO_URL = "https://www.paperapp-cn.example";
         private static readonly ILog log = LogManager.GetLogger(typeof(ObleraConfig));
 
         public string AppName => Config.IsRunInDemo ? "OfferGooseDemo" : "Oblera";
@@ -57,7 +57,7 @@ namespace BelsaRen.Configs
 
         public virtual string GetDownloadUrl()
         {
-            var baseUrl = Config.IsRunInDemo ? DEMO_URL : NULL_DEMO_URL;
+            var baseUrl = Config.IsRunInDemo ? DEMO_URL : NON_DEMO_URL;
             var platformSuffix = OSInfoUtils.IsArm64Platform() ? "-arm" : "";
             return $"{baseUrl}/api/v1/download/windows/install{platformSuffix}";
         }

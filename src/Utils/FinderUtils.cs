@@ -52,22 +52,22 @@ namespace BelsaRen.Utils
             FinderSender.SendEventAsync(CreateEvent(INSTALL_CANCEL_EVENT_NAME, jobject));
         }
 
-        public static void SendInstallFailEventAsync(double downloadSeconds, double installSeconds, string fialInfo)
+        public static void SendInstallFailEventAsync(double downloadSeconds, double installSeconds, string failInfo)
         {
             var jobject = new JObject
             {
                 {DOWNLOAD_TIME, JToken.FromObject(Math.Round(downloadSeconds))},
                 {INSTALL_TIME, JToken.FromObject(Math.Round(installSeconds))},
-                {FAIL_INFO, JToken.FromObject(fialInfo)}
+                {FAIL_INFO, JToken.FromObject(failInfo)}
             };
             FinderSender.SendEventAsync(CreateEvent(INSTALL_FAIL_EVENT_NAME, jobject));
         }
 
-        public static void SendDownloadFailedEventAsync(string fialInfo)
+        public static void SendDownloadFailedEventAsync(string failInfo)
         {
             var jobject = new JObject
             {
-                {FAIL_INFO, JToken.FromObject(fialInfo)}
+                {FAIL_INFO, JToken.FromObject(failInfo)}
             };
             FinderSender.SendEventAsync(CreateEvent(DOWNLOAD_FAILED_EVENT_NAME, jobject));
         }
@@ -84,19 +84,19 @@ namespace BelsaRen.Utils
                 var transData = JObject.FromObject(Config.WebCampaign);
                 param.Merge(transData);
             }
-            var ffevent = new FinderEvent
+            var finderEvent = new FinderEvent
             {
                 EventName = eventName,
                 TimeStamp = GetUnixTimeNowMilliseconds(),
                 Params = JsonConvert.SerializeObject(param)
             };
-            return ffevent;
+            return finderEvent;
         }
 
         private static long GetUnixTimeNowMilliseconds()
         {
-            var st = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            return (long)(DateTime.UtcNow - st).TotalMilliseconds;
+            var unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            return (long)(DateTime.UtcNow - unixEpoch).TotalMilliseconds;
         }
 
     }

@@ -13,7 +13,7 @@ namespace BelsaRen.Utils
 {
     public static class HttpListenerUtils
     {
-        private static bool _7ThrewException = false;
+        private static bool _urlAclAttempted = false;
 
         private static readonly ILog Logger = LogManager.GetLogger(typeof(HttpListenerUtils));
 
@@ -55,8 +55,8 @@ namespace BelsaRen.Utils
         {
             try
             {
-                if (OSInfoUtils.IsWin10OrGreater || !DotNetFrameworkInfo.IsDotNet462OrLater() || _7ThrewException) return;
-                _7ThrewException = true;
+                if (OSInfoUtils.IsWin10OrGreater || !DotNetFrameworkInfo.IsDotNet462OrLater() || _urlAclAttempted) return;
+                _urlAclAttempted = true;
                 var userAccount = WindowsIdentity.GetCurrent().Name;
                 foreach (var port in AgreedPorts)
                 {

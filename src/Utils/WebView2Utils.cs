@@ -129,12 +129,12 @@ namespace BelsaRen.Utils
                 {
                     return string.Empty;
                 }
-                var guidObj = Registry.GetValue(key, "location", null);
-                if (null == guidObj)
+                var locationObj = Registry.GetValue(key, "location", null);
+                if (null == locationObj)
                 {
                     return string.Empty;
                 }
-                if (Directory.EnumerateFiles(guidObj.ToString(), "msedgewebview2.exe", SearchOption.AllDirectories).Any())
+                if (Directory.EnumerateFiles(locationObj.ToString(), "msedgewebview2.exe", SearchOption.AllDirectories).Any())
                 {
                     return versionObj.ToString();
                 }

@@ -29,10 +29,10 @@ namespace App.Throttling
             string latestVersion = GetLatestDotNet4Version();
             if (!string.IsNullOrEmpty(latestVersion))
             {
-                double temp;
-                if (double.TryParse(latestVersion.Substring(1), out temp))
+                double version;
+                if (double.TryParse(latestVersion.Substring(1), out version))
                 {
-                    return temp >= 4;
+                    return version >= 4;
                 }
             }
             return false;

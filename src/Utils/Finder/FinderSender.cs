@@ -64,7 +64,7 @@ namespace BelsaRen.Finder
 
     public static class FinderSender
     {
-        #region Private Fileds
+        #region Private Fields
         private const string baseURL = "https://mcs.ctobsnssdk.com/v2/event/json";
         private const string baseURLVariable = "BELSAREN_FINDER_URL"; // 设置后事件发往此地址
         private const string httpMethod = "POST";
@@ -92,7 +92,7 @@ namespace BelsaRen.Finder
             {
                 try
                 {
-                    var event_sended = _POST(
+                    var eventSent = _POST(
                         new FinderMessage
                         {
                             User = new FinderUser(_UserUniqueId),
@@ -101,7 +101,7 @@ namespace BelsaRen.Finder
                         },
                         out bool retried
                     );
-                    if (!event_sended && retried)
+                    if (!eventSent && retried)
                     {
                         await Task.Delay(retryDelay);
                         SendEventAsync(finderEvent);
@@ -252,10 +252,10 @@ namespace BelsaRen.Finder
                 }
 
                 // 优先使用推广链接配置的用户id
-                var web_campaign_user_id = Config.WebCampaign?.ID;
-                if (!string.IsNullOrEmpty(web_campaign_user_id))
+                var webCampaignUserId = Config.WebCampaign?.ID;
+                if (!string.IsNullOrEmpty(webCampaignUserId))
                 {
-                    _userUniqueId = web_campaign_user_id;
+                    _userUniqueId = webCampaignUserId;
                     return _userUniqueId;
                 }
 
