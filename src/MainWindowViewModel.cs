@@ -153,7 +153,7 @@ namespace BelsaRen
                         {
                             Log.Warn($"创建文件夹 {Config.CustomInstallLocation} 出错, 请查看是否有权限", ioe);
 
-                            var result = MessageBoxEx.Alert(_window,
+                            MessageBoxEx.Alert(_window,
                                 string.Format(LocaleInfo.CreateDirectoryFailed,
                                     Config.CustomInstallLocation),
                                 LocaleInfo.DialogTitleText, MessageBoxImage.Error);
@@ -175,8 +175,7 @@ namespace BelsaRen
                     SelectedPath = CustomInstallLocation,
                 };
 
-                var dialogResult = dialog.ShowDialog();
-                if (dialogResult != System.Windows.Forms.DialogResult.OK)
+                if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
                 {
                     return;
                 }
@@ -365,7 +364,7 @@ namespace BelsaRen
                 Log.Warn("下载验证不通过!疑似文件被篡改, 无法继续安装.");
                 FinderUtils.SendInstallFailEventAsync(_downloadWatch.Elapsed.TotalSeconds, 0, "下载验证不通过!疑似文件被篡改, 无法继续安装.");
                 SetMessage(
-                    string.Format(LocaleInfo.SignatureNotValid),
+                    LocaleInfo.SignatureNotValid,
                     true, ButtonTag.RetryDownload);
                 return false;
             }
@@ -374,7 +373,7 @@ namespace BelsaRen
                 Log.Warn("无法验证下载文件的真实性: ", e);
                 FinderUtils.SendInstallFailEventAsync(_downloadWatch.Elapsed.TotalSeconds, 0, "无法验证下载文件的真实性: ");
                 SetMessage(
-                    string.Format(LocaleInfo.UnableVerifySignature),
+                    LocaleInfo.UnableVerifySignature,
                     true, ButtonTag.PackLogs);
                 return false;
             }
@@ -444,7 +443,7 @@ namespace BelsaRen
 
                     if (exitcode == 3010)
                     {
-                        var result = MessageBoxEx.Alert(_window,
+                        MessageBoxEx.Alert(_window,
                             LocaleInfo.ERROR_SUCCESS_REBOOT_REQUIRED,
                             LocaleInfo.DialogTitleText,
                             MessageBoxImage.Warning);
@@ -470,7 +469,7 @@ namespace BelsaRen
 
                 if (!string.IsNullOrEmpty(logOnDisk))
                 {
-                    var result = MessageBoxEx.Alert(_window,
+                    MessageBoxEx.Alert(_window,
                         logOnDisk,
                         LocaleInfo.DialogTitleText,
                         MessageBoxImage.Error);
@@ -528,7 +527,7 @@ namespace BelsaRen
                     WindowStyle = ProcessWindowStyle.Hidden,
                     CreateNoWindow = true
                 });
-                process!.WaitForExit();
+                process.WaitForExit();
                 Log.Info(Path.GetFileName(zipFile) + "解压成功");
 
                 int currentFinish = Interlocked.Increment(ref finishCount);
@@ -602,7 +601,7 @@ namespace BelsaRen
                         if (args.Error != null)
                         {
                             FinderUtils.SendDownloadFailedEventAsync("Error On WebView2Runtime: " + args.Error.Message);
-                            Log.Error("下载 PDF 预览运行环境出现错误!", args.Error!);
+                            Log.Error("下载 PDF 预览运行环境出现错误!", args.Error);
 
                             // 这里不阻断后续的安装, 继续进行
                             return;

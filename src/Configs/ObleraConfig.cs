@@ -78,8 +78,7 @@ namespace BelsaRen.Configs
         {
             try
             {
-                var installLocation = DefaultInstallLocation;
-                var desktopPath = Path.Combine(installLocation, AppName + ".exe");
+                var desktopPath = Path.Combine(DefaultInstallLocation, AppName + ".exe");
                 Process.Start("explorer.exe", desktopPath).WaitForExit(3000);
             }
             catch (Exception ex)

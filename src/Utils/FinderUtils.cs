@@ -81,16 +81,14 @@ namespace BelsaRen.Utils
             param.Add(DEVICE_UNIQUE_ID, FinderSender.GetSmBiosUuid());
             if (Config.WebCampaign != null)
             {
-                var transData = JObject.FromObject(Config.WebCampaign);
-                param.Merge(transData);
+                param.Merge(JObject.FromObject(Config.WebCampaign));
             }
-            var finderEvent = new FinderEvent
+            return new FinderEvent
             {
                 EventName = eventName,
                 TimeStamp = GetUnixTimeNowMilliseconds(),
                 Params = JsonConvert.SerializeObject(param)
             };
-            return finderEvent;
         }
 
         private static long GetUnixTimeNowMilliseconds()

@@ -39,8 +39,7 @@ namespace BelsaRen.Utils
                     if (await Task.WhenAny(getContextTask, Task.Delay(2000)) == getContextTask)
                     {
                         var httpContext = await getContextTask;
-                        var uri = httpContext.Request.Url.AbsoluteUri;
-                        return uri;
+                        return httpContext.Request.Url.AbsoluteUri;
                     }
                 }
             }

@@ -1,19 +1,13 @@
-#region
-
 using log4net;
 using Microsoft.Win32;
 using BelsaRen.Utils;
 using System;
-
-#endregion
 
 namespace App.Throttling
 {
     internal class DotNetFrameworkInfo
     {
         private static readonly ILog Logger = LogManager.GetLogger(typeof(DotNetFrameworkInfo));
-
-        #region
 
         #region dot net version
 
@@ -135,10 +129,9 @@ namespace App.Throttling
                     var subkey =
                         baseKey.OpenSubKey(SecurityUtils.DeDe("TygpcSk3I0A3JH9jeWA2byM="), false))
                 {
-                    string version = subkey == null || subkey.GetValue(SecurityUtils.DeDe("OiIgJSQ=")) == null
+                    return subkey == null || subkey.GetValue(SecurityUtils.DeDe("OiIgJSQ=")) == null
                         ? GetLatestDotNet4Version()
                         : DecodeDotNetVersionFromRelease((int) subkey.GetValue(SecurityUtils.DeDe("OiIgJSQ=")));
-                    return version;
                 }
             }
             catch (Exception e)
@@ -185,7 +178,6 @@ namespace App.Throttling
             return SecurityUtils.DeDe("U0dz");
         }
 
-        #endregion
         #endregion
     }
 }
